@@ -173,6 +173,7 @@ namespace GardaTec
                 settings.WorkspaceProfile = workspaceCombo.SelectedItem.ToString();
                 settings.Save();
                 UpdateStatusText("Workspace switched to: " + settings.WorkspaceProfile);
+                RefreshPrivacyStatus();
             };
 
             this.engineCombo = new ComboBox
