@@ -490,8 +490,9 @@ namespace GardaTec
                 {
                     e.Cancel = true;
                     // The form builds the query with encodeURIComponent, and it is decoded here
-                    // before HandleAddressSubmit escapes it again for the engine URL.
-                    string query = Uri.UnescapeDataString(navUrl.Substring("silent-search://".Length));
+                    // before HandleAddressSubmit escapes it again for the engine URL. The "/" that
+                    // Uri appends after the host is not part of the query.
+                    string query = Uri.UnescapeDataString(navUrl.Substring("silent-search://".Length).TrimEnd('/'));
                     HandleAddressSubmit(query);
                     return;
                 }
