@@ -29,6 +29,11 @@ namespace GardaTec.Tests
                 Assert.Equal("https://example.com/", Ui.Get<TextBox>(form, "addressBar").Text);
                 Assert.Equal("GardaTec", Ui.Get<TabControl>(form, "tabControl").SelectedTab.Text);
                 Assert.Equal("Ready — GardaTec", Ui.Get<ToolStripStatusLabel>(form, "statusLabel").Text);
+
+                Ui.Click(form, "btnNewTab");
+                Assert.Equal("about:home", Ui.Get<TextBox>(form, "addressBar").Text);
+                Ui.Get<TabControl>(form, "tabControl").SelectedIndex = 0;
+                Assert.Equal("https://example.com/", Ui.Get<TextBox>(form, "addressBar").Text);
             }
         }
 
@@ -60,6 +65,7 @@ namespace GardaTec.Tests
                     while (true)
                     {
                         var context = listener.GetContext();
+                        if (context.Request.Url.AbsolutePath.Contains("missing")) context.Response.StatusCode = 404;
                         byte[] body = Encoding.ASCII.GetBytes("PK-archive");
                         context.Response.OutputStream.Write(body, 0, body.Length);
                         context.Response.Close();
@@ -73,11 +79,12 @@ namespace GardaTec.Tests
                 using (var form = Ui.Browser("DownloadFolder=" + folder))
                 {
                     Submit(form, "example.com");
-                    var shown = Ui.WhenOpen("OK", "OK");
+                    var shown = Ui.WhenOpen("OK", "OK", "OK");
                     form.NavigateCurrent("http://127.0.0.1:18731/files/tools.zip");
                     form.NavigateCurrent("http://127.0.0.1:18731/files/tools.zip");
+                    form.NavigateCurrent("http://127.0.0.1:18731/files/missing.zip");
 
-                    Assert.Equal(new[] { "GardaTec Download", "GardaTec Download" }, shown);
+                    Assert.Equal(new[] { "GardaTec Download", "GardaTec Download", "Download Notice" }, shown);
                     Assert.Equal("PK-archive", File.ReadAllText(Path.Combine(folder, "tools.zip")));
                     Assert.Equal("PK-archive", File.ReadAllText(Path.Combine(folder, "tools (1).zip")));
                     Assert.Equal("https://example.com/", Ui.Page(form).Url.ToString());
@@ -91,7 +98,7 @@ namespace GardaTec.Tests
         }
 
         [Fact]
-        public void BackAndForwardMoveBetweenAddresses()
+        public void BackForwardHomeAndReloadOnTheDashboard()
         {
             using (var form = Ui.Browser())
             {
@@ -102,6 +109,12 @@ namespace GardaTec.Tests
                 Ui.Click(form, "btnForward");
                 Assert.Equal("https://two.example/", Ui.Page(form).Url.ToString());
                 Assert.False(Ui.Page(form).CanGoForward);
+
+                Ui.Click(form, "btnHome");
+                Assert.Equal("about:home", Ui.Get<TextBox>(form, "addressBar").Text);
+                Ui.Page(form).DocumentText = "<html></html>";
+                Ui.Click(form, "btnRefresh");
+                Assert.Contains("Browse Without Footprints", Ui.Page(form).DocumentText);
             }
         }
 
