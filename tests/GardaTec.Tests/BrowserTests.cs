@@ -44,7 +44,7 @@ namespace GardaTec.Tests
         {
             using (var form = Ui.Browser())
             {
-                string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
+                string folder = Ui.TempFolder();
                 Ui.WhenOpen(new Action<SettingsForm>(d =>
                 {
                     Ui.Get<ComboBox>(d, "cmbTheme").SelectedItem = "dark";

@@ -54,7 +54,7 @@ namespace GardaTec.Tests
         [Fact]
         public void AZipLinkIsSavedIntoTheDownloadFolderWithoutOverwriting()
         {
-            string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
+            string folder = Ui.TempFolder();
             var listener = new HttpListener();
             listener.Prefixes.Add("http://127.0.0.1:18731/");
             listener.Start();

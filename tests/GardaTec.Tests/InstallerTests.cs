@@ -51,7 +51,7 @@ namespace GardaTec.Tests
         public void InstallWritesTheFilesAndRegistrationAndUninstallRemovesThem()
         {
             string before = Environment.CurrentDirectory;
-            string work = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
+            string work = Ui.TempFolder();
             string dir = Path.Combine(work, "Apps", "GardaTec");
             Environment.CurrentDirectory = work;
             try

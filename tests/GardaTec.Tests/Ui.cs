@@ -80,7 +80,12 @@ namespace GardaTec.Tests
 
         public static WebBrowser Page(BrowserForm form)
         {
-            return (WebBrowser)Get<TabControl>(form, "tabControl").SelectedTab.Controls[0];
+            return (WebBrowser)typeof(BrowserForm).GetMethod("GetCurrentBrowser", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, null);
+        }
+
+        public static string TempFolder()
+        {
+            return Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
         }
 
         public static string Settings()
