@@ -790,19 +790,15 @@ namespace GardaTec
             {
                 try
                 {
-                    // Tabs are removed from the end until only the first tab remains. That tab is
-                    // reset to the dashboard rather than closed.
-                    while (tabControl.TabPages.Count > 1)
+                    // Tabs are removed from the end, the first one too, because a WebBrowser keeps
+                    // the back history of its pages. A fresh tab then shows the dashboard.
+                    while (tabControl.TabPages.Count > 0)
                     {
                         var page = tabControl.TabPages[tabControl.TabPages.Count - 1];
                         tabControl.TabPages.Remove(page);
                         page.Dispose();
                     }
-                    var wb = GetCurrentBrowser();
-                    if (wb != null)
-                    {
-                        RenderHomeDashboard(wb);
-                    }
+                    AddNewTab("about:home");
                     // This call passes a null handle, no buffer and length 0. Its result is not
                     // checked.
                     InternetSetOption(IntPtr.Zero, 42, IntPtr.Zero, 0);

@@ -6,7 +6,7 @@ namespace GardaTec.Tests
     public class PanicWipeTests
     {
         [Fact]
-        public void WipeClosesAllButTheFirstTabOnlyAfterYes()
+        public void WipeLeavesOneHomeTabWithNoHistoryOnlyAfterYes()
         {
             using (var form = Ui.Browser())
             {
@@ -19,6 +19,8 @@ namespace GardaTec.Tests
                 Assert.Equal(new[] { "Emergency Wipe Confirmation" }, shown);
                 Assert.Equal(3, tabs.TabPages.Count);
 
+                tabs.SelectedIndex = 0;
+                form.NavigateCurrent("https://visited.example/");
                 Ui.Get<TextBox>(form, "addressBar").Text = "https://left.example/";
                 shown = Ui.WhenOpen("Yes", "OK");
                 form.PerformPanicWipe();
@@ -27,6 +29,7 @@ namespace GardaTec.Tests
                 Assert.Equal("about:home", Ui.Get<TextBox>(form, "addressBar").Text);
                 Assert.Equal("ALL MEMORY & SESSIONS PURGED (0 residual traces)", Ui.Get<ToolStripStatusLabel>(form, "statusLabel").Text);
                 Assert.Contains("Browse Without Footprints", Ui.Page(form).DocumentText);
+                Assert.False(Ui.Page(form).CanGoBack);
             }
         }
     }
