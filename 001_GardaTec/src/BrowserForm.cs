@@ -324,7 +324,9 @@ namespace GardaTec
                 if (e.Control && e.KeyCode == Keys.R)
                 {
                     var wb = GetCurrentBrowser();
-                    if (wb != null) wb.Refresh();
+                    // As with the Reload button, the locally written dashboard is drawn again.
+                    if (wb != null && addressBar.Text == "about:home") RenderHomeDashboard(wb);
+                    else if (wb != null) wb.Refresh();
                     e.Handled = true;
                 }
             };
