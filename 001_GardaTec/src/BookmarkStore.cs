@@ -61,7 +61,10 @@ namespace GardaTec
             return bookmarks;
         }
 
-        public static void Save(List<BookmarkItem> items)
+        /// <summary>
+        /// Returns false when the file could not be written, so the caller can say so.
+        /// </summary>
+        public static bool Save(List<BookmarkItem> items)
         {
             try
             {
@@ -69,12 +72,13 @@ namespace GardaTec
                 foreach (BookmarkItem item in items)
                 {
                     // A '|' in a title would move the split point on reload, so it becomes '-'; a
-                    // null Title throws here and the save is skipped.
+                    // null Title throws here and the save fails.
                     lines.Add(item.Title.Replace("|", "-") + "|" + item.Url);
                 }
                 File.WriteAllLines(GetPath(), lines.ToArray());
+                return true;
             }
-            catch { }
+            catch { return false; }
         }
     }
 }

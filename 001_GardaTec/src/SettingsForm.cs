@@ -55,7 +55,7 @@ namespace GardaTec
                 if (!string.IsNullOrEmpty(currentUrl) && currentUrl != "about:home")
                 {
                     items.Add(new BookmarkItem { Title = currentTitle, Url = currentUrl });
-                    BookmarkStore.Save(items);
+                    if (!BookmarkStore.Save(items)) MessageBox.Show("Bookmarks could not be saved to:\n" + BookmarkStore.GetPath(), "Bookmark Notice", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     RefreshList();
                 }
             };
@@ -67,7 +67,7 @@ namespace GardaTec
                     // The item is removed from the list first, then the store is saved, then the
                     // view is rebuilt, so the rows and items stay index-aligned.
                     items.RemoveAt(lst.SelectedIndex);
-                    BookmarkStore.Save(items);
+                    if (!BookmarkStore.Save(items)) MessageBox.Show("Bookmarks could not be saved to:\n" + BookmarkStore.GetPath(), "Bookmark Notice", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     RefreshList();
                 }
             };
