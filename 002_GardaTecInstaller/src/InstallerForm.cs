@@ -556,23 +556,24 @@ namespace GardaTecInstaller
                 catch {}
 
                 // Shortcuts
+                bool desktopCreated = false, startMenuCreated = false;
                 if (chkDesktopShortcut.Checked)
                 {
-                    CreateShortcut(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory), "GardaTec.lnk"), exeDest, iconDest, "GardaTec - Zero-Telemetry Sovereign Web Browser", "");
-                    LogStep("Created Desktop shortcut.", 85);
+                    desktopCreated = CreateShortcut(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory), "GardaTec.lnk"), exeDest, iconDest, "GardaTec - Zero-Telemetry Sovereign Web Browser", "");
+                    LogStep(desktopCreated ? "Created Desktop shortcut." : "Desktop shortcut could not be created.", 85);
                 }
                 if (chkStartMenuShortcut.Checked)
                 {
                     string progMenuDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Programs), "GardaTec");
                     Directory.CreateDirectory(progMenuDir);
-                    CreateShortcut(Path.Combine(progMenuDir, "GardaTec.lnk"), exeDest, iconDest, "GardaTec - Zero-Telemetry Sovereign Web Browser", "");
+                    startMenuCreated = CreateShortcut(Path.Combine(progMenuDir, "GardaTec.lnk"), exeDest, iconDest, "GardaTec - Zero-Telemetry Sovereign Web Browser", "");
                     // The uninstall shortcut passes --uninstall, the flag Main checks as the first
                     // argument.
                     if (File.Exists(uninstDest))
                     {
-                        CreateShortcut(Path.Combine(progMenuDir, "Uninstall GardaTec.lnk"), uninstDest, iconDest, "Uninstall GardaTec", "--uninstall");
+                        startMenuCreated &= CreateShortcut(Path.Combine(progMenuDir, "Uninstall GardaTec.lnk"), uninstDest, iconDest, "Uninstall GardaTec", "--uninstall");
                     }
-                    LogStep("Created Start Menu shortcuts.", 92);
+                    LogStep(startMenuCreated ? "Created Start Menu shortcuts." : "Start Menu shortcuts could not be created.", 92);
                 }
 
                 // Registry Uninstall Registration
@@ -585,8 +586,8 @@ namespace GardaTecInstaller
                 LogStep("Installation complete!", 100);
                 lblCompleteSummary.Text = "GardaTec v1.0.0 has been installed to:\r\n" + selectedInstallDir +
                     "\r\n\r\nPublisher: Harborview Software LLC\r\nArchitecture: Windows 64-bit (x64)\r\n" +
-                    "Desktop Shortcut: " + (chkDesktopShortcut.Checked ? "Created" : "Skipped") +
-                    "\r\nStart Menu & Uninstaller: " + (chkStartMenuShortcut.Checked ? "Created" : "Skipped");
+                    "Desktop Shortcut: " + (chkDesktopShortcut.Checked ? (desktopCreated ? "Created" : "Failed") : "Skipped") +
+                    "\r\nStart Menu & Uninstaller: " + (chkStartMenuShortcut.Checked ? (startMenuCreated ? "Created" : "Failed") : "Skipped");
 
                 // Only reached when every step above succeeded; any exception skips straight to
                 // the catch and the Finish page is never shown.
@@ -603,13 +604,13 @@ namespace GardaTecInstaller
             }
         }
 
-        private void CreateShortcut(string shortcutPath, string targetPath, string iconPath, string description, string arguments)
+        private bool CreateShortcut(string shortcutPath, string targetPath, string iconPath, string description, string arguments)
         {
             try
             {
                 // The shortcut is made through the WScript.Shell COM object via late binding; if
-                // the ProgID is not registered or any call fails, no shortcut is made and the
-                // install carries on.
+                // the ProgID is not registered or any call fails, no shortcut is made, false is
+                // returned and the install carries on.
                 Type shellType = Type.GetTypeFromProgID("WScript.Shell");
                 if (shellType != null)
                 {
@@ -624,9 +625,11 @@ namespace GardaTecInstaller
                     // uses the target's own icon.
                     if (File.Exists(iconPath)) shortcut.IconLocation = iconPath + ",0";
                     shortcut.Save();
+                    return true;
                 }
             }
             catch {}
+            return false;
         }
 
         private void RegisterInAddRemovePrograms(string installDir, string exePath, string uninstPath)
