@@ -323,10 +323,9 @@ namespace GardaTec
                 }
                 if (e.Control && e.KeyCode == Keys.R)
                 {
-                    var wb = GetCurrentBrowser();
-                    // As with the Reload button, the locally written dashboard is drawn again.
-                    if (wb != null && addressBar.Text == "about:home") RenderHomeDashboard(wb);
-                    else if (wb != null) wb.Refresh();
+                    // Goes through the Reload button, so the locally written dashboard is drawn
+                    // again rather than refreshed.
+                    btnRefresh.PerformClick();
                     e.Handled = true;
                 }
             };
