@@ -55,7 +55,7 @@ namespace GardaTec
                 if (!string.IsNullOrEmpty(currentUrl) && currentUrl != "about:home")
                 {
                     items.Add(new BookmarkItem { Title = currentTitle, Url = currentUrl });
-                    if (!BookmarkStore.Save(items)) MessageBox.Show("Bookmarks could not be saved to:\n" + BookmarkStore.GetPath(), "Bookmark Notice", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    SaveItems();
                     RefreshList();
                 }
             };
@@ -67,7 +67,7 @@ namespace GardaTec
                     // The item is removed from the list first, then the store is saved, then the
                     // view is rebuilt, so the rows and items stay index-aligned.
                     items.RemoveAt(lst.SelectedIndex);
-                    if (!BookmarkStore.Save(items)) MessageBox.Show("Bookmarks could not be saved to:\n" + BookmarkStore.GetPath(), "Bookmark Notice", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    SaveItems();
                     RefreshList();
                 }
             };
@@ -76,6 +76,14 @@ namespace GardaTec
             btnClose.Click += (s, e) => { this.Close(); };
 
             this.Controls.AddRange(new Control[] { lst, btnOpen, btnAdd, btnRemove, btnClose });
+        }
+
+        /// <summary>
+        /// Writes the list back to bookmarks.cfg, and tells the user when that fails.
+        /// </summary>
+        private void SaveItems()
+        {
+            if (!BookmarkStore.Save(items)) MessageBox.Show("Bookmarks could not be saved to:\n" + BookmarkStore.GetPath(), "Bookmark Notice", MessageBoxButtons.OK, MessageBoxIcon.Warning);
         }
 
         /// <summary>
