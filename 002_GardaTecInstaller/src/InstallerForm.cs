@@ -295,13 +295,11 @@ namespace GardaTecInstaller
                     fbd.SelectedPath = Directory.Exists(txtInstallPath.Text) ? txtInstallPath.Text : defaultDir;
                     if (fbd.ShowDialog(this) == DialogResult.OK)
                     {
-                        // Append GardaTec subfolder if they selected a parent folder like Downloads or Program Files
                         string selected = fbd.SelectedPath;
                         // Choosing a parent folder such as Downloads gets a GardaTec
                         // subfolder appended, so files never land loose in it; a folder already
-                        // ending in either spelling is kept as is.
-                        if (!selected.EndsWith("GardaTec", StringComparison.OrdinalIgnoreCase) && 
-                            !selected.EndsWith("GardaTec", StringComparison.OrdinalIgnoreCase))
+                        // ending in GardaTec is kept as is.
+                        if (!selected.EndsWith("GardaTec", StringComparison.OrdinalIgnoreCase))
                         {
                             selected = Path.Combine(selected, "GardaTec");
                         }
